@@ -27,7 +27,6 @@ public class SliderOption : MonoBehaviour
 
     public float valueWithoutNotify
     {
-        get => Slider.value;
         set => Slider.SetValueWithoutNotify(value);
     }
 
