@@ -29,7 +29,7 @@ namespace SliderSens
                 value = Middle;
             // Multiplies as a double. Example: 0.126 becomes 12.6, which rounds to 13, giving
             // 0.13.
-            float rounded = (float)System.Math.Round(value * 100.0, MidpointRounding.AwayFromZero) / 100f;
+            float rounded = (float)System.Math.Round((double)value * StepsPerUnit, MidpointRounding.AwayFromZero) / StepsPerUnit;
             // Clamped after rounding, so a min or max that isn't on the 0.01 grid comes back
             // unchanged.
             return rounded < min ? min : rounded > max ? max : rounded;

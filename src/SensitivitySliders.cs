@@ -120,7 +120,7 @@ namespace SliderSens
             Register(option, min, max, snapOnKeyboard, snapOnGamepad);
             Slider slider = option.Slider;
             // Loading is set by SliderLoadPatch while the game's Initialize runs.
-            bool loading = ReferenceEquals(SensitivitySliders.Loading, option);
+            bool loading = ReferenceEquals(Loading, option);
 
             if (!loading && (InputManager.UsingKeyboard ? snapOnKeyboard : snapOnGamepad))
             {
@@ -130,11 +130,11 @@ namespace SliderSens
                 option.valueWithoutNotify = Sensitivity.Snaps(laidOut) ? Sensitivity.SnapPosition : laidOut;
             }
 
-            float position = Sensitivity.Value(slider.value, min, max);
+            float unrounded = Sensitivity.Value(slider.value, min, max);
             // While loading, a saved value that is off the 0.01 grid keeps its exact value instead
             // of being rounded.
-            float value = loading ? Sensitivity.FromLoaded(position, min, max) : Sensitivity.Round(position, min, max);
-            option.SetValueText(string.Format("{0:0.00}x", value));
+            float value = loading ? Sensitivity.FromLoaded(unrounded, min, max) : Sensitivity.Round(unrounded, min, max);
+            option.SetValueText(string.Format(Sensitivity.LabelFormat, value));
             return value;
         }
 
